@@ -1,0 +1,36 @@
+using System;
+
+using Microsoft.Office.Interop.Excel;
+using Newtonsoft.Json;
+using GalnoDex.Excel.Models;
+namespace GalnoDex.Excel
+{
+    public partial class ExcelWorkbookEvents
+    {
+        private Delegate RegisterWorksheetDeletedEvent(EventRegistration eventRegistration)
+        {
+            dynamic workbook = objectManager.GetWorkbookObjectById(eventRegistration.ObjectId.Value);
+
+            WorkbookEvents_SheetBeforeDeleteEventHandler handler = (worksheet) =>
+            {
+                Workbook thisWorkbook = (Workbook)((Worksheet)worksheet).Parent;
+
+                WorksheetDeletedEventPayload eventPayload = new WorksheetDeletedEventPayload()
+                {
+                    EventName = Enum.GetName(typeof(EventName), eventRegistration.EventName),
+                    EventRegistrationId = eventRegistration.EventRegistrationId.ToString(),
+                    EventTarget = Enum.GetName(typeof(EventTargetType), eventRegistration.EventTarget),
+                    WorkbookObjectId = objectManager.AddObject(thisWorkbook, ObjectMapItemType.Workbook).ToString(),
+                    WorksheetName = ((Worksheet)worksheet).Name,
+                    WorksheetObjectId = objectManager.AddObject(worksheet, ObjectMapItemType.Worksheet).ToString()
+                };
+
+                events.LogEventFiredMessage(eventRegistration, () => JsonConvert.SerializeObject(eventPayload));
+                interop.SendEventToClient(Helper.ConvertObjectToChannelPayload(eventPayload));
+            };
+            workbook.SheetBeforeDelete += handler;
+
+            return handler;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace GalnoDex.Excel.Models
+{
+    public enum LogLevel
+    {
+        Error,
+        Info,
+        Warn,
+    }
+}

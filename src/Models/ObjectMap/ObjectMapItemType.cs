@@ -1,0 +1,9 @@
+namespace GalnoDex.Excel.Models
+{
+  public enum ObjectMapItemType
+  {
+    Workbook,
+    Worksheet
+  }
+
+}
