@@ -1,5 +1,6 @@
 using GalnoDex.Excel.Models;
 using System;
+using System.Collections.Generic;
 
 namespace GalnoDex.Excel
 {
@@ -54,6 +55,19 @@ namespace GalnoDex.Excel
             workbook.Application.Calculate();
 
             interop.LogMessageToClient($"Calculated workbook {workbook.Name} with id {workbookObjectId}", LogMessagePayloadType.Info);
+        }
+
+        public void CloseWorkbook(string workbookObjectId)
+        {
+            var workbook = objectManager.GetWorkbookObjectById(workbookObjectId);
+
+            var name = workbook.Name;
+
+            workbook.Close();
+
+            objectManager.RemoveObjectById(Guid.Parse(workbookObjectId));
+
+            interop.LogMessageToClient($"Closed workbook {name} with id {workbookObjectId}", LogMessagePayloadType.Info);
         }
 
         public string GetActiveWorksheet(string workbookObjectId)
@@ -164,6 +178,57 @@ namespace GalnoDex.Excel
             interop.LogMessageToClient($"Got workbook {workbook.Name} with id {objectId}", LogMessagePayloadType.Info);
 
             return objectId.ToString();
+        }
+
+        public string GetWorksheetByName(string workbookObjectId, string worksheetName)
+        {
+            var workbook = objectManager.GetWorkbookObjectById(workbookObjectId);
+
+            Microsoft.Office.Interop.Excel.Sheets sheets = null;
+
+            try
+            {
+                sheets = workbook.Worksheets;
+
+                var worksheet = (Microsoft.Office.Interop.Excel.Worksheet)sheets[worksheetName];
+
+                var objectId = objectManager.AddObject(worksheet, ObjectMapItemType.Worksheet);
+
+                interop.LogMessageToClient($"Got worksheet {worksheet.Name} with id {objectId} in workbook with id {workbookObjectId}", LogMessagePayloadType.Info);
+
+                return objectId.ToString();
+            }
+            finally
+            {
+                if (sheets != null) { Helper.CleanUpComObject(sheets); }
+            }
+        }
+
+        public string[] GetWorksheets(string workbookObjectId)
+        {
+            var workbook = objectManager.GetWorkbookObjectById(workbookObjectId);
+
+            Microsoft.Office.Interop.Excel.Sheets sheets = null;
+
+            try
+            {
+                sheets = workbook.Worksheets;
+
+                var worksheetIds = new List<string>();
+
+                foreach (Microsoft.Office.Interop.Excel.Worksheet worksheet in sheets)
+                {
+                    worksheetIds.Add(objectManager.AddObject(worksheet, ObjectMapItemType.Worksheet).ToString());
+                }
+
+                interop.LogMessageToClient($"Got {worksheetIds.Count} worksheet(s) in workbook with id {workbookObjectId}", LogMessagePayloadType.Info);
+
+                return worksheetIds.ToArray();
+            }
+            finally
+            {
+                if (sheets != null) { Helper.CleanUpComObject(sheets); }
+            }
         }
 
         public string SaveWorkbook(string workbookObjectId)

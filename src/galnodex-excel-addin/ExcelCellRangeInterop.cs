@@ -259,6 +259,11 @@ namespace GalnoDex.Excel
             return XlPattern.xlPatternNone;
         }
 
+        private Range GetRangeFromAddress(Worksheet worksheet, string address)
+        {
+            return worksheet.Range[address];
+        }
+
         private XlVAlign GetVAlign(ExcelCellVerticalAlignment vAlign)
         {
             switch (vAlign)
@@ -444,6 +449,40 @@ namespace GalnoDex.Excel
                 range.Name = newName;
 
                 interop.LogMessageToClient("Set name for cell range " + address + " to " + newName + " on worksheet " + worksheet.Name + " with id " + worksheetObjectId, LogMessagePayloadType.Info);
+            }
+            finally
+            {
+                if (range != null) { Helper.CleanUpComObject(range); }
+            }
+        }
+
+        public void SetValues(string worksheetObjectId, string address, object[][] valuesMap)
+        {
+            var worksheet = objectManager.GetWorksheetObjectById(worksheetObjectId);
+
+            var range = GetRangeFromAddress(worksheet, address);
+
+            try
+            {
+                // valuesMap is indexed as [row][column] from the range's top-left cell; rows may differ in length
+                for (int row = 0; row < valuesMap.Length; row++)
+                {
+                    for (int column = 0; column < valuesMap[row].Length; column++)
+                    {
+                        var cell = (Range)range.Cells[row + 1, column + 1];
+
+                        try
+                        {
+                            cell.Value = valuesMap[row][column];
+                        }
+                        finally
+                        {
+                            Helper.CleanUpComObject(cell);
+                        }
+                    }
+                }
+
+                interop.LogMessageToClient("Set values for cell range " + address + " on worksheet " + worksheet.Name + " with id " + worksheetObjectId, LogMessagePayloadType.Info);
             }
             finally
             {

@@ -64,10 +64,8 @@ namespace GalnoDex.Excel
                 {
                     Type objClass;
 
-                    objClass = Marshal.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046"));
-
                     //Start a new Excel instance
-                    excelApplication = (Application)Activator.CreateInstance(objClass);
+                    excelApplication = new Application();
                 }
                 catch (Exception exc)
                 {

@@ -1,0 +1,14 @@
+using TypeGen.Core.TypeAnnotations;
+
+namespace GalnoDex.Excel.Models
+{
+    [TsDefaultExport(false)]
+    [ExportTsEnum]
+    [TsStringInitializers(true)]
+    public enum EventTargetType
+    {
+        Workbook,
+        Worksheet,
+        CellRange,
+    }
+}
