@@ -43,9 +43,7 @@ namespace GalnoDex.Excel
 
             if (eventRegistration.EventName == EventName.Change)
             {
-                var eventInfo = new ComAwareEventInfo(typeof(Microsoft.Office.Interop.Excel.DocEvents_Event), "Change");
-
-                eventInfo.RemoveEventHandler(targetWorksheet, (Microsoft.Office.Interop.Excel.DocEvents_ChangeEventHandler)registeredEvent.EventHandler);
+                ((Microsoft.Office.Interop.Excel.DocEvents_Event)targetWorksheet).Change -= (Microsoft.Office.Interop.Excel.DocEvents_ChangeEventHandler)registeredEvent.EventHandler;
             }
             else
             {

@@ -48,22 +48,13 @@ namespace GalnoDex.Excel
             switch (eventRegistration.EventName)
             {
                 case EventName.Activate:
-                    Type typeOfDocEventsActivate = typeof(DocEvents_Event);
-                    EventInfo activateEvent =
-                        new ComAwareEventInfo(typeOfDocEventsActivate, "Activate");
-                    activateEvent.RemoveEventHandler(worksheet, (DocEvents_ActivateEventHandler)registeredEvent.EventHandler);
+                    ((DocEvents_Event)worksheet).Activate -= (DocEvents_ActivateEventHandler)registeredEvent.EventHandler;
                     break;
                 case EventName.Change:
-                    Type typeOfDocEventsChange = typeof(DocEvents_Event);
-                    EventInfo changeEvent =
-                        new ComAwareEventInfo(typeOfDocEventsChange, "Change");
-                    changeEvent.RemoveEventHandler(worksheet, (DocEvents_ChangeEventHandler)registeredEvent.EventHandler);
+                    ((DocEvents_Event)worksheet).Change -= (DocEvents_ChangeEventHandler)registeredEvent.EventHandler;
                     break;
                 case EventName.Deactivate:
-                    Type typeOfDocEventsDeactivate = typeof(DocEvents_Event);
-                    EventInfo deactivateEvent =
-                        new ComAwareEventInfo(typeOfDocEventsDeactivate, "Deactivate");
-                    deactivateEvent.RemoveEventHandler(worksheet, (DocEvents_DeactivateEventHandler)registeredEvent.EventHandler);
+                    ((DocEvents_Event)worksheet).Deactivate -= (DocEvents_DeactivateEventHandler)registeredEvent.EventHandler;
                     break;
                 default:
                     throw new AdapterException($"Unsupported worksheet event name: {eventRegistration.EventName}");
