@@ -218,38 +218,50 @@ namespace Microsoft.Office.Interop.Excel
         }
     }
 
-    public class Font
+    /// <summary>
+    /// A part of a range's formatting (font, interior, a border), kept for each cell under its prefix
+    /// </summary>
+    public abstract class RangeFormat
     {
         private readonly Range range;
+        private readonly string prefix;
 
-        internal Font(Range range)
+        internal RangeFormat(Range range, string prefix)
         {
             this.range = range;
+            this.prefix = prefix;
         }
 
-        public object Bold { set => range.SetFormat("Font.Bold", value); }
+        public object Color { set => Set("Color", value); }
 
-        public object Color { set => range.SetFormat("Font.Color", value); }
-
-        public object Italic { set => range.SetFormat("Font.Italic", value); }
-
-        public object Name { set => range.SetFormat("Font.Name", value); }
-
-        public object Size { set => range.SetFormat("Font.Size", value); }
+        protected void Set(string key, object value)
+        {
+            range.SetFormat(prefix + key, value);
+        }
     }
 
-    public class Interior
+    public class Font : RangeFormat
     {
-        private readonly Range range;
-
-        internal Interior(Range range)
+        internal Font(Range range) : base(range, "Font.")
         {
-            this.range = range;
         }
 
-        public object Color { set => range.SetFormat("Interior.Color", value); }
+        public object Bold { set => Set("Bold", value); }
 
-        public object Pattern { set => range.SetFormat("Interior.Pattern", value); }
+        public object Italic { set => Set("Italic", value); }
+
+        public object Name { set => Set("Name", value); }
+
+        public object Size { set => Set("Size", value); }
+    }
+
+    public class Interior : RangeFormat
+    {
+        internal Interior(Range range) : base(range, "Interior.")
+        {
+        }
+
+        public object Pattern { set => Set("Pattern", value); }
     }
 
     public class Borders
@@ -264,19 +276,12 @@ namespace Microsoft.Office.Interop.Excel
         public Border this[XlBordersIndex Index] => new Border(range, $"Borders.{Index}.");
     }
 
-    public class Border
+    public class Border : RangeFormat
     {
-        private readonly Range range;
-        private readonly string prefix;
-
-        internal Border(Range range, string prefix)
+        internal Border(Range range, string prefix) : base(range, prefix)
         {
-            this.range = range;
-            this.prefix = prefix;
         }
 
-        public object Color { set => range.SetFormat(prefix + "Color", value); }
-
-        public object LineStyle { set => range.SetFormat(prefix + "LineStyle", value); }
+        public object LineStyle { set => Set("LineStyle", value); }
     }
 }

@@ -219,8 +219,6 @@ namespace Microsoft.Office.Interop.Excel
             this.workbook = workbook;
         }
 
-        public int Count => workbook.SheetList.Count;
-
         public object this[object Index]
         {
             get

@@ -9,12 +9,10 @@ namespace TypeGen.Core.TypeAnnotations
         String
     }
 
-    [AttributeUsage(AttributeTargets.Class)]
     public class ExportTsInterfaceAttribute : Attribute
     {
     }
 
-    [AttributeUsage(AttributeTargets.Enum)]
     public class ExportTsEnumAttribute : Attribute
     {
     }
