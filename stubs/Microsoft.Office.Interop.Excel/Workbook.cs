@@ -141,7 +141,8 @@ namespace Microsoft.Office.Interop.Excel
             ReadProperties(file, workbook.properties);
             foreach (var sheetToken in file["Sheets"])
             {
-                var sheet = workbook.AddSheet((string)sheetToken["Name"]);
+                var sheet = new Worksheet(workbook, (string)sheetToken["Name"]);
+                workbook.SheetList.Add(sheet);
                 sheet.IsProtected = (bool)sheetToken["Protected"];
                 sheet.Filter = sheetToken["Filter"].ToObject<object>();
                 ReadProperties(sheetToken, sheet.CustomProperties);
@@ -164,10 +165,11 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>
-        /// Adds a sheet before the active one, named SheetN with the next unused N unless a name is given
+        /// Adds a sheet before the active one, named SheetN with the next unused N
         /// </summary>
-        internal Worksheet AddSheet(string sheetName = null)
+        internal Worksheet AddSheet()
         {
+            string sheetName = null;
             while (sheetName == null || SheetList.Any(item => item.HasName(sheetName)))
             {
                 sheetName = "Sheet" + ++sheetCount;

@@ -3,6 +3,7 @@ using Microsoft.Office.Interop.Excel;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using Xunit;
 
@@ -75,6 +76,10 @@ namespace GalnoDex.Excel.Tests
             var bounds = interop.Workbook.GetWindowBounds(book);
             Assert.Equal(new double?[] { 10, 300 }, new[] { bounds.Left, bounds.Width });
 
+            interop.Workbook.AddWorksheet(book);
+            interop.Workbook.AddWorksheet(book);
+            var sheetNames = interop.Workbook.GetWorksheets(book).Select(interop.Worksheet.GetName).ToList();
+
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
             Assert.Equal(path, interop.Workbook.SaveWorkbookAs(book, path));
             Assert.Equal(path, interop.Workbook.GetFilePath(book));
@@ -84,6 +89,7 @@ namespace GalnoDex.Excel.Tests
             Assert.Throws<AdapterException>(() => interop.Workbook.GetName(book));
 
             Assert.Equal(book, interop.Application.OpenWorkbook(path));
+            Assert.Equal(sheetNames, interop.Workbook.GetWorksheets(book).Select(interop.Worksheet.GetName));
             interop.Workbook.ActivateWorkbook(book);
             Assert.Equal(path, interop.Workbook.SaveWorkbook(book));
             File.Delete(path);
