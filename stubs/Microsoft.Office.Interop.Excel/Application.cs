@@ -1,6 +1,7 @@
 // Stand-in for Excel and its interop assembly (Microsoft.Office.Interop.Excel), which this machine doesn't have.
 // It holds only the types and members that the adapter calls, under Excel's names and shapes, and keeps one running
 // Excel in memory: every Application object shares its workbooks. Files are the stand-in's own JSON format.
+using Ole32;
 using System;
 using System.Collections;
 using System.IO;
@@ -25,12 +26,25 @@ namespace Microsoft.Office.Interop.Excel
     {
     }
 
+    [Guid("00024500-0000-0000-C000-000000000046")]
     public class Application : _Application
     {
         internal static readonly List<Workbook> OpenWorkbooks = new List<Workbook>();
         internal static Workbook ActiveWorkbook;
         private static bool visible;
         private static bool displayAlerts = true;
+        private static int runningObjectTableCookie;
+
+        /// <summary>
+        /// The first Application while none is running starts Excel, which registers it in the Running Object Table
+        /// </summary>
+        public Application()
+        {
+            if (runningObjectTableCookie == 0)
+            {
+                runningObjectTableCookie = RunningObjectTable.Instance.Register(0, this, new ActiveObjectMoniker(GetType().GUID));
+            }
+        }
 
         public XlCalculation Calculation => XlCalculation.xlCalculationAutomatic;
 
@@ -66,6 +80,8 @@ namespace Microsoft.Office.Interop.Excel
         public void Quit()
         {
             OpenWorkbooks.ToList().ForEach(workbook => workbook.Close());
+            RunningObjectTable.Instance.Revoke(runningObjectTableCookie);
+            runningObjectTableCookie = 0;
         }
     }
 
