@@ -96,6 +96,19 @@ namespace GalnoDex.Excel.Tests
         }
 
         [Fact]
+        public void RunningExcelsWorkbooksAreFoundUntilItQuits()
+        {
+            var books = new HashSet<string> { interop.Application.CreateWorkbook(), interop.Application.CreateWorkbook() };
+            Assert.Subset(new HashSet<string>(interop.Application.GetWorkbooks()), books);
+
+            interop.Application.QuitApplication(false);
+            Assert.Contains("Quit Excel", log);
+            Assert.Throws<AdapterException>(() => interop.Workbook.GetName(books.First()));
+            Assert.Empty(interop.Application.GetWorkbooks());
+            Assert.Equal(new[] { interop.Application.CreateWorkbook() }, interop.Application.GetWorkbooks());
+        }
+
+        [Fact]
         public void RefusedRequestsFail()
         {
             Assert.Equal("File path is null or empty", Assert.Throws<ArgumentException>(() => interop.Application.OpenWorkbook("")).Message);
