@@ -17,11 +17,16 @@ namespace Ole32
         private readonly Dictionary<int, KeyValuePair<IMoniker, object>> entries = new Dictionary<int, KeyValuePair<IMoniker, object>>();
         private int lastCookie;
 
+        static RunningObjectTable()
+        {
+            RegisterRunningObjectTable(Instance);
+        }
+
         private RunningObjectTable()
         {
         }
 
-        public static RunningObjectTable Instance { get; } = Registered(new RunningObjectTable());
+        public static RunningObjectTable Instance { get; } = new RunningObjectTable();
 
         public int Register(int grfFlags, object punkObject, IMoniker pmkObjectName)
         {
@@ -65,12 +70,6 @@ namespace Ole32
 
         [DllImport("ole32.dll")]
         private static extern void RegisterRunningObjectTable(IRunningObjectTable table);
-
-        private static RunningObjectTable Registered(RunningObjectTable table)
-        {
-            RegisterRunningObjectTable(table);
-            return table;
-        }
 
         /// <summary>
         /// The monikers that were registered when the enumerator was made
