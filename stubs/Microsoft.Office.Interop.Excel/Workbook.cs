@@ -111,7 +111,7 @@ namespace Microsoft.Office.Interop.Excel
             var file = new
             {
                 Properties = Alive.properties.Items.Select(property => new { property.Name, property.Value }),
-                Names = NameList.Select(item => new { Name = item.NameLocal, Sheet = item.RefersToRange.Sheet.Name, item.RefersToRange.Address }),
+                Names = NameList.Where(item => SheetList.Contains(item.Range.Sheet)).Select(item => new { Name = item.NameLocal, Sheet = item.Range.Sheet.Name, item.Range.Address }),
                 ActiveSheet = ActiveWorksheet.Name,
                 Sheets = SheetList.Select(sheet => new
                 {
@@ -271,15 +271,27 @@ namespace Microsoft.Office.Interop.Excel
 
     public class Name
     {
-        internal Name(string nameLocal, Range refersToRange)
+        internal Name(string nameLocal, Range range)
         {
             NameLocal = nameLocal;
-            RefersToRange = refersToRange;
+            Range = range;
         }
 
         public string NameLocal { get; }
 
-        public Range RefersToRange { get; }
+        /// <summary>
+        /// Excel keeps a name when its sheet is deleted, and the name then refers to no range
+        /// </summary>
+        public Range RefersToRange
+        {
+            get
+            {
+                _ = Range.Sheet.Alive;
+                return Range;
+            }
+        }
+
+        internal Range Range { get; }
     }
 
     public class Names : IEnumerable

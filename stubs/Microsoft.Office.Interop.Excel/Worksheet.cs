@@ -108,7 +108,6 @@ namespace Microsoft.Office.Interop.Excel
             Workbook.RaiseSheetBeforeDelete(this);
             var index = sheets.IndexOf(this);
             sheets.Remove(this);
-            Workbook.NameList.RemoveAll(item => item.RefersToRange.Sheet == this);
             if (Workbook.ActiveWorksheet == this)
             {
                 Workbook.ActiveWorksheet = sheets[Math.Min(index, sheets.Count - 1)];
