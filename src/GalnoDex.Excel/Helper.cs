@@ -73,12 +73,19 @@ namespace GalnoDex.Excel
                     string cellName = null;
                     foreach (Name name in names)
                     {
-                        var nameRange = name.RefersToRange;
-                        if (nameRange.Address == cellRange.Address && nameRange.Worksheet.Name == cellRange.Worksheet.Name)
+                        try
                         {
-                            cellName = name.NameLocal;
+                            var nameRange = name.RefersToRange;
+                            if (nameRange.Address == cellRange.Address && nameRange.Worksheet.Name == cellRange.Worksheet.Name)
+                            {
+                                cellName = name.NameLocal;
+                            }
+                            CleanUpComObject(nameRange);
                         }
-                        CleanUpComObject(nameRange);
+                        catch (COMException)
+                        {
+                            // the name refers to a constant, a formula or a deleted sheet, not to a range
+                        }
                         CleanUpComObject(name);
                     }
 

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Runtime.InteropServices;
 
 namespace GalnoDex.Excel
 {
@@ -181,10 +182,14 @@ namespace GalnoDex.Excel
                     {
                         rangeItem = name.RefersToRange;
 
-                        if (range.Address == rangeItem.Address)
+                        if (range.Address == rangeItem.Address && rangeItem.Worksheet.Name == worksheet.Name)
                         {
                             results.Add(name.NameLocal);
                         }
+                    }
+                    catch (COMException)
+                    {
+                        // the name refers to a constant, a formula or a deleted sheet, not to a range
                     }
                     finally
                     {

@@ -42,8 +42,15 @@ namespace GalnoDex.Excel.Tests
             Assert.Equal("$B$2:$D$4", interop.CellRange.GetAddress(sheet, "b2:d4"));
 
             interop.CellRange.SetName(sheet, "C2", "Label");
+            var otherSheet = interop.Workbook.AddWorksheet(book);
+            interop.CellRange.SetName(otherSheet, "C2", "Elsewhere");
             Assert.Equal(new[] { "Label" }, interop.CellRange.GetNames(sheet, "$C$2"));
             Assert.Empty(interop.CellRange.GetNames(sheet, "C2:C3"));
+            Assert.Equal(new[] { null, "Label" }, interop.CellRange.GetCells(sheet, "B2:C2").Select(cell => cell.Name));
+
+            // the other sheet's name is kept and refers to no range
+            interop.Worksheet.Delete(otherSheet);
+            Assert.Equal(new[] { "Label" }, interop.CellRange.GetNames(sheet, "$C$2"));
             Assert.Equal(new[] { null, "Label" }, interop.CellRange.GetCells(sheet, "B2:C2").Select(cell => cell.Name));
 
             interop.CellRange.ClearValues(sheet, "B2:B3");
