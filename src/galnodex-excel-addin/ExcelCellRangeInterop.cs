@@ -78,7 +78,16 @@ namespace GalnoDex.Excel
         {
             var worksheet = objectManager.GetWorksheetObjectById(worksheetObjectId);
 
-            return GetRangeFromAddress(worksheet, address).Address;
+            var range = GetRangeFromAddress(worksheet, address);
+
+            try
+            {
+                return range.Address;
+            }
+            finally
+            {
+                if (range != null) { Helper.CleanUpComObject(range); }
+            }
         }
 
         private XlLineStyle GetBorderLineStyle(ExcelCellBorderLineStyle lineStyle)

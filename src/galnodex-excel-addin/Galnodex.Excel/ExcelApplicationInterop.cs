@@ -183,6 +183,11 @@ namespace GalnoDex.Excel
                 {
                 }
             });
+            // an Excel with no workbook open is quit through its Application
+            if (GetWorkbookComObjects().Count == 0)
+            {
+                RotManager.GetRunningInstances().OfType<Application>().ToList().ForEach(application => application.Quit());
+            }
             this.interop.CleanUpObjects();
             this.interop.LogMessageToClient("Quit Excel");
         }

@@ -49,7 +49,7 @@ namespace GalnoDex.Excel
                 string apiVersion = e.Payload.version;
 
                 // remove pre-release version
-                var apiBaseVersion = new System.Text.RegularExpressions.Regex(@"-\w+\.\d+$").Replace(apiVersion, "");
+                var apiBaseVersion = new System.Text.RegularExpressions.Regex(@"-\w+\.\d+$").Replace(apiVersion ?? "", "");
                 var adapterVersion = Helper.GetAdapterVersion();
                 if (String.IsNullOrEmpty(apiVersion) || !adapterVersion.StartsWith(apiBaseVersion + "."))
                 {
