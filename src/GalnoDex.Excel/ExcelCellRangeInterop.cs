@@ -327,22 +327,22 @@ namespace GalnoDex.Excel
         {
             if (newBorderStyle == null) { return; }
 
-            var Border = range.Borders[bordersIndex];
+            var border = range.Borders[bordersIndex];
 
             try
             {
                 if (newBorderStyle.LineStyle.HasValue)
                 {
-                    Border.LineStyle = GetBorderLineStyle(newBorderStyle.LineStyle.Value);
+                    border.LineStyle = GetBorderLineStyle(newBorderStyle.LineStyle.Value);
                 }
                 if (newBorderStyle.Color != null)
                 {
-                    Border.Color = GetColor(newBorderStyle.Color);
+                    border.Color = GetColor(newBorderStyle.Color);
                 }
             }
             finally
             {
-                if (Border != null) { Helper.CleanUpComObject(Border); }
+                if (border != null) { Helper.CleanUpComObject(border); }
             }
         }
 
@@ -371,8 +371,8 @@ namespace GalnoDex.Excel
             var range = GetRangeFromAddress(worksheet, address);
 
             Range cells = null;
-            Microsoft.Office.Interop.Excel.Font Font = null;
-            Microsoft.Office.Interop.Excel.Interior Interior = null;
+            Microsoft.Office.Interop.Excel.Font font = null;
+            Microsoft.Office.Interop.Excel.Interior interior = null;
 
             try
             {
@@ -381,45 +381,45 @@ namespace GalnoDex.Excel
                 SetAlignment(cells, formatting.Alignment);
                 SetAllBorders(range, formatting.Border);
 
-                var font = formatting.Font;
-                if (font != null)
+                var fontStyle = formatting.Font;
+                if (fontStyle != null)
                 {
-                    Font = cells.Font;
+                    font = cells.Font;
 
-                    if (font.Name != null)
+                    if (fontStyle.Name != null)
                     {
-                        cells.Font.Name = font.Name;
+                        cells.Font.Name = fontStyle.Name;
                     }
-                    if (font.Italic.HasValue)
+                    if (fontStyle.Italic.HasValue)
                     {
-                        Font.Italic = font.Italic.Value;
+                        font.Italic = fontStyle.Italic.Value;
                     }
-                    if (font.Bold.HasValue)
+                    if (fontStyle.Bold.HasValue)
                     {
-                        Font.Bold = font.Bold.Value;
+                        font.Bold = fontStyle.Bold.Value;
                     }
-                    if (font.Color != null)
+                    if (fontStyle.Color != null)
                     {
-                        Font.Color = GetColor(font.Color);
+                        font.Color = GetColor(fontStyle.Color);
                     }
-                    if (font.Size.HasValue)
+                    if (fontStyle.Size.HasValue)
                     {
-                        Font.Size = font.Size.Value;
+                        font.Size = fontStyle.Size.Value;
                     }
                 }
 
                 var background = formatting.Background;
                 if (background != null)
                 {
-                    Interior = cells.Interior;
+                    interior = cells.Interior;
 
                     if (background.Color != null)
                     {
-                        Interior.Color = GetColor(background.Color);
+                        interior.Color = GetColor(background.Color);
                     }
                     if (background.Pattern.HasValue)
                     {
-                        Interior.Pattern = GetPattern(background.Pattern.Value);
+                        interior.Pattern = GetPattern(background.Pattern.Value);
                     }
                 }
 
@@ -447,8 +447,8 @@ namespace GalnoDex.Excel
                 if (range != null) { Helper.CleanUpComObject(range); }
 
                 if (cells != null) { Helper.CleanUpComObject(cells); }
-                if (Font != null) { Helper.CleanUpComObject(Font); }
-                if (Interior != null) { Helper.CleanUpComObject(Interior); }
+                if (font != null) { Helper.CleanUpComObject(font); }
+                if (interior != null) { Helper.CleanUpComObject(interior); }
             }
         }
 

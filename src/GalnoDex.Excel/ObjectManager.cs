@@ -65,23 +65,23 @@ namespace GalnoDex.Excel
 
         private Guid? GetObjectIdByObject(object objectToAdd, ObjectMapItemType objectType)
         {
-            Guid? objectIdFrmCustomProperty = GetObjectIdFromCustomProperties(objectToAdd, objectType);
-            if (objectIdFrmCustomProperty == null)
+            Guid? objectIdFromCustomProperty = GetObjectIdFromCustomProperties(objectToAdd, objectType);
+            if (objectIdFromCustomProperty == null)
             {
                 return null;
             }
 
             //Check our map and add, if it doesn't exist.
             //A different object in the map with the same id is treated as not found.
-            this.objectMap.TryGetValue(objectIdFrmCustomProperty.Value, out ObjectMapItem existingObject);
+            this.objectMap.TryGetValue(objectIdFromCustomProperty.Value, out ObjectMapItem existingObject);
             if (existingObject != null && existingObject.Object != objectToAdd)
             {
                 return null;
             }
 
-            this.objectMap.TryAdd(objectIdFrmCustomProperty.Value, new ObjectMapItem { Object = objectToAdd, Type = objectType });
+            this.objectMap.TryAdd(objectIdFromCustomProperty.Value, new ObjectMapItem { Object = objectToAdd, Type = objectType });
 
-            return objectIdFrmCustomProperty;
+            return objectIdFromCustomProperty;
         }
 
         private object GetObjectById(Guid id)
@@ -150,10 +150,10 @@ namespace GalnoDex.Excel
 
         public Workbook GetWorkbookObjectById(Guid id)
         {
-            Workbook o = (Workbook)GetObjectById(id);
+            Workbook workbook = (Workbook)GetObjectById(id);
             try
             {
-                var testname = o.Name;
+                var testname = workbook.Name;
             }
             catch (System.Runtime.InteropServices.COMException ex)
             {
@@ -161,7 +161,7 @@ namespace GalnoDex.Excel
                 throw new AdapterException("Failed to get workbook: " + ex.Message);
             }
 
-            return o;
+            return workbook;
         }
 
         public Workbook GetWorkbookObjectById(string workbookObjectId)
@@ -177,11 +177,11 @@ namespace GalnoDex.Excel
 
         public Worksheet GetWorksheetObjectById(Guid id)
         {
-            Worksheet o = (Worksheet)GetObjectById(id);
+            Worksheet worksheet = (Worksheet)GetObjectById(id);
 
             try
             {
-                var testname = o.Name;
+                var testname = worksheet.Name;
             }
             catch (System.Runtime.InteropServices.COMException ex)
             {
@@ -189,7 +189,7 @@ namespace GalnoDex.Excel
                 throw new AdapterException("Failed to get worksheet: " + ex.Message);
             }
 
-            return o;
+            return worksheet;
         }
 
         public Worksheet GetWorksheetObjectById(string worksheetObjectId)
@@ -203,9 +203,9 @@ namespace GalnoDex.Excel
             return GetWorksheetObjectById(worksheetObjectIdGuid);
         }
 
-        private void RemoveExistingCustomProperty(dynamic workbookProps)
+        private void RemoveExistingCustomProperty(dynamic customProperties)
         {
-            foreach (dynamic customProp in workbookProps)
+            foreach (dynamic customProp in customProperties)
             {
                 if (customProp.Name == OBJECT_ID_PROPERTY_NAME)
                 {
