@@ -62,8 +62,6 @@ namespace GalnoDex.Excel
 
                 try
                 {
-                    Type objClass;
-
                     //Start a new Excel instance
                     excelApplication = new Application();
                 }
@@ -140,8 +138,7 @@ namespace GalnoDex.Excel
 
             this.interop.LogMessageToClient(messageToClient);
 
-            var result = workbookIds.Select(x => x.ToString()).ToArray();
-            return result;
+            return workbookIds.Select(x => x.ToString()).ToArray();
         }
 
         public string OpenWorkbook(string filePath)

@@ -213,7 +213,7 @@ namespace GalnoDex.Excel
                 if (names != null) { Helper.CleanUpComObject(names); }
             }
 
-            var nameVals = results.Select(x => x.ToString()).ToArray();
+            var nameVals = results.ToArray();
 
             interop.LogMessageToClient("Got cell range " + address + " names '" + string.Join("', '", nameVals) + "' on worksheet " + worksheet.Name + " with id " + worksheetObjectId, LogMessagePayloadType.Info);
 

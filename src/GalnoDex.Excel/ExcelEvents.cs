@@ -58,7 +58,7 @@ namespace GalnoDex.Excel
                 string successMessage = CreateEventLogMessage($"Deregistered event {eventRegistration.EventName} ({eventRegistrationId})", eventRegistration);
                 interop.LogMessageToClient(successMessage, LogMessagePayloadType.Info);
             }
-            catch (global::System.Exception e)
+            catch (Exception e)
             {
                 if (e is AdapterException)
                 {

@@ -147,7 +147,7 @@ namespace GalnoDex.Excel
             try
             {
                 windows = workbook.Windows;
-                window = windows[1] as Microsoft.Office.Interop.Excel.Window;
+                window = windows[1];
 
                 var height = window.Height;
                 var left = window.Left;
@@ -177,7 +177,7 @@ namespace GalnoDex.Excel
 
             interop.LogMessageToClient($"Got workbook {workbook.Name} with id {objectId}", LogMessagePayloadType.Info);
 
-            return objectId.ToString();
+            return objectId;
         }
 
         public string GetWorksheetByName(string workbookObjectId, string worksheetName)
@@ -246,7 +246,7 @@ namespace GalnoDex.Excel
 
         public string SaveWorkbookAs(string workbookObjectId, string filePath)
         {
-            var workbook = (Microsoft.Office.Interop.Excel._Workbook)objectManager.GetWorkbookObjectById(workbookObjectId);
+            var workbook = objectManager.GetWorkbookObjectById(workbookObjectId);
 
             workbook.SaveAs(filePath);
 
@@ -267,7 +267,7 @@ namespace GalnoDex.Excel
             try
             {
                 windows = workbook.Windows;
-                window = windows[1] as Microsoft.Office.Interop.Excel.Window;
+                window = windows[1];
 
                 if (newWindowBounds.Height.HasValue) { window.Height = (double)newWindowBounds.Height; }
                 if (newWindowBounds.Left.HasValue) { window.Left = (double)newWindowBounds.Left; }

@@ -2,8 +2,6 @@ using Microsoft.Office.Interop.Excel;
 using GalnoDex.Excel.Models;
 using System;
 using System.Runtime.InteropServices;
-using _Application = Microsoft.Office.Interop.Excel._Application;
-using _Worksheet = Microsoft.Office.Interop.Excel._Worksheet;
 
 namespace GalnoDex.Excel
 {
@@ -100,8 +98,7 @@ namespace GalnoDex.Excel
             var name = worksheet.Name;
             worksheet.Delete();
 
-            var guidWorksheetObjectId = Guid.Parse(worksheetObjectId);
-            objectManager.RemoveObjectById(guidWorksheetObjectId);
+            objectManager.RemoveObjectById(Guid.Parse(worksheetObjectId));
 
             interop.LogMessageToClient("Deleted worksheet " + name + " with id " + worksheetObjectId, LogMessagePayloadType.Info);
         }
@@ -121,7 +118,7 @@ namespace GalnoDex.Excel
 
             interop.LogMessageToClient("Got worksheet " + worksheet.Name + " with id " + objectId, LogMessagePayloadType.Info);
 
-            return objectId.ToString();
+            return objectId;
         }
 
         public void ProtectWorksheet(string worksheetObjectId)
