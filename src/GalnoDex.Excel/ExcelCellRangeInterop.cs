@@ -3,7 +3,6 @@ using GalnoDex.Excel.Models;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace GalnoDex.Excel
